@@ -330,24 +330,22 @@ namespace Configure.Model
                         {
                             while ((line = sr.ReadLine()) != null)
                             {
-                                // Length over 35 requires text after
-                                // "Theorem.CommonConfigurations=" (29 characters) before accepting
-                                // it.
-                                if (line.StartsWith("Theorem.CommonConfigurations=") && line.Length > 35)
+                                // Requires text after "Theorem.CommonConfigurations=" before
+                                // accepting it.
+                                if (line.StartsWith("Theorem.CommonConfigurations=") && line.Length > "Theorem.CommonConfigurations=".Length)
                                 {
                                     interimConfDir = line.Substring(line.LastIndexOf('=') + 1);
                                 }
-                                // The flag only counts when a common directory was already read,
-                                // so the CommonConfigurations line must come first in the file.
-                                if (line.ToLowerInvariant() == "theorem.writetocommonconfigurations=true" && !String.IsNullOrWhiteSpace(interimConfDir))
+                                if (line.ToLowerInvariant() == "theorem.writetocommonconfigurations=true")
                                 {
                                     applyChngFlag = true;
                                 }
                             }
                         }
                     }
-                    // Without the flag, configurations go to the per-user application data folder.
-                    if (!applyChngFlag)
+                    // Without the flag or a common directory, configurations go to the per-user
+                    // application data folder.
+                    if (!applyChngFlag || String.IsNullOrWhiteSpace(interimConfDir))
                         interimConfDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Theorem", "Configure");
                 }
                 else
@@ -371,12 +369,12 @@ namespace Configure.Model
                                 using (var outsr = new StreamWriter(outfs))
                                 {
                                     string line, searchOut, baseName;
-                                    bool xmlFile = false;
                                     while ((line = sr.ReadLine()) != null)
                                     {
                                         if (line.Contains("command=\"publish") && (line.Contains(@".xml""") || line.Contains(@".txt""")))
                                         {
                                             int fileIndex;
+                                            bool xmlFile = false;
                                             // Path start is after "command=\"publish" plus a tab
                                             // written as "&#x9;", a 21-character prefix.
                                             int fileLength = (line.LastIndexOf("command=\"publish") + ("command=\"publish&#x9;".Length));
@@ -394,8 +392,7 @@ namespace Configure.Model
                                             searchOut = line.Substring(fileLength, fileIndex);
                                             baseName = Path.GetFileName(searchOut);
                                             // An xml reference to a file that already exists is
-                                            // left unchanged. xmlFile is never reset, so after one
-                                            // xml line later txt lines are treated the same way.
+                                            // left unchanged.
                                             if (File.Exists(searchOut) && xmlFile)
                                             {
                                                 outsr.WriteLine(line);

@@ -23,7 +23,7 @@ namespace Configure.Services
 		public static string ReadVariable(string fileName, string variableName, string type)
 		{
 			// Returns the first matching line, with environment variables expanded. A "call" line
-			// matches whatever name is asked for.
+			// is read only for CALL_ENV_BAT.
 			using (var fileReader = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.Read))
 			using (var streamReader = new StreamReader(fileReader))
 			{
@@ -38,14 +38,14 @@ namespace Configure.Services
 							return Environment.ExpandEnvironmentVariables(aLine.Substring(splitterIndex + 1));
 						}
 					}
-					// A "call" line longer than five characters returns the rest of the line, with
-					// its leading space and quotes kept.
-					if (aLine.Trim().StartsWith("call", StringComparison.OrdinalIgnoreCase))
+					// A "call" line longer than five characters returns the path after "call",
+					// without its leading space and quotes.
+					if (variableName == "CALL_ENV_BAT" && aLine.Trim().StartsWith("call", StringComparison.OrdinalIgnoreCase))
 					{
 						int splitterIndex = 4;
 						if (aLine.Length > 5 && !string.IsNullOrEmpty(aLine.Substring(splitterIndex)))
 						{
-							return Environment.ExpandEnvironmentVariables(aLine.Substring(splitterIndex));
+							return Environment.ExpandEnvironmentVariables(aLine.Substring(splitterIndex).Trim().Trim('"'));
 						}
 					}
 					// A line starting with the name itself. For CheckBox, any "true" after '=', in
@@ -158,6 +158,11 @@ namespace Configure.Services
 										written = true;
 										aLine = variableName + "=" + value;
 									}
+								}
+								else if (variableName == "CALL_ENV_BAT" && !written && aLine.Trim().StartsWith("call", StringComparison.OrdinalIgnoreCase))
+								{
+									written = true;
+									aLine = "call \"" + value + "\"";
 								}
 
 								streamWriter.WriteLine(aLine);

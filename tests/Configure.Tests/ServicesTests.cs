@@ -39,18 +39,18 @@ namespace Configure.Tests
 			using (var folder = new TempFolder())
 			{
 				var file = folder.Write("ts_env.bat",
+					"call \"C:\\env.bat\"\n" +
 					"set TS_DATA_OLD=old\n" +
 					"SET TS_DATA = C:\\data\n" +
 					"Theorem.Units=mm\n" +
-					"Theorem.Flag=TRUE\n" +
-					"call \"C:\\env.bat\"\n");
+					"Theorem.Flag=TRUE\n");
 
 				Assert.Equal(" C:\\data", BatchFileService.ReadVariable(file, "TS_DATA", "ConfigPathAppend"));
 				Assert.Equal("mm", BatchFileService.ReadVariable(file, "Theorem.Units", "ComboBox"));
 				Assert.Equal("True", BatchFileService.ReadVariable(file, "Theorem.Flag", "CheckBox"));
 				Assert.Equal("False", BatchFileService.ReadVariable(file, "Theorem.Units", "CheckBox"));
-				Assert.Equal(" \"C:\\env.bat\"", BatchFileService.ReadVariable(file, "CALL_ENV_BAT", "ConfigFile"));
-				Assert.Equal("", BatchFileService.ReadVariable(folder.Write("empty.bat", "rem nothing\n"), "TS_DATA", "EnvVar"));
+				Assert.Equal("C:\\env.bat", BatchFileService.ReadVariable(file, "CALL_ENV_BAT", "ConfigFile"));
+				Assert.Equal("", BatchFileService.ReadVariable(file, "TS_MISSING", "EnvVar"));
 			}
 		}
 
@@ -72,10 +72,9 @@ namespace Configure.Tests
 				{
 					"set TS_DATA_OLD=old",
 					"set TS_DATA=D:\\data",
-					"call \"C:\\env.bat\"",
+					"call \"D:\\env.bat\"",
 					"Theorem.UnitsX=cm",
-					"Theorem.Units=mm",
-					"call \"D:\\env.bat\""
+					"Theorem.Units=mm"
 				}, File.ReadAllLines(file));
 				Assert.Equal(new[] { "set TS_NEW=1" }, File.ReadAllLines(folder.Combine("new.bat")));
 			}

@@ -76,8 +76,26 @@ namespace Configure.Tests
 			Assert.Equal("<config />", File.ReadAllText(_temp.Combine("common/plain.xml")));
 		}
 
+		[Fact]
+		public void TakesAShortCommonFolderWhateverTheOrderOfItsLines()
+		{
+			var common = "c" + Guid.NewGuid().ToString("N").Substring(0, 5);
+			File.WriteAllText(_props, "Theorem.WriteToCommonConfigurations=true\nTheorem.CommonConfigurations=" + common + "\n");
+			try
+			{
+				_model.ZipExtract(Zip("Configurations/plain.xml", "<config />"));
+
+				Assert.Equal("<config />", File.ReadAllText(Path.Combine(common, "plain.xml")));
+			}
+			finally
+			{
+				if (Directory.Exists(common))
+					Directory.Delete(common, true);
+			}
+		}
+
 		// Under Mono the Windows ACL step after a rewrite fails and ends the extraction there, so
-		// the two tests below read the rewritten file where the package was unpacked.
+		// the tests below read the rewritten file where the package was unpacked.
 		[Fact]
 		public void PointsXmlPublishReferencesAtTheConfigurationsFolder()
 		{
@@ -86,6 +104,22 @@ namespace Configure.Tests
 
 			Assert.Equal(new[] { "<step command=\"publish&#x9;" + Path.Combine(_temp.Combine("common"), "control.txt") + "\" />" },
 				ExtractedLines("Configurations/job.xml"));
+		}
+
+		[Fact]
+		public void KeepsOnlyTheXmlReferenceThatAlreadyExists()
+		{
+			var oldXml = _temp.Write("old/job.xml", "<config />");
+			var oldTxt = _temp.Write("old/control.txt", "a.tpl");
+			_model.ZipExtract(Zip("Configurations/pub.xml",
+				"<step command=\"publish&#x9;" + oldXml + "\" />\n<step command=\"publish&#x9;" + oldTxt + "\" />",
+				"Configurations/control.txt", "a.tpl"));
+
+			Assert.Equal(new[]
+			{
+				"<step command=\"publish&#x9;" + oldXml + "\" />",
+				"<step command=\"publish&#x9;" + Path.Combine(_temp.Combine("common"), "control.txt") + "\" />"
+			}, ExtractedLines("Configurations/pub.xml"));
 		}
 
 		[Fact]
