@@ -205,11 +205,11 @@ namespace Configure
 						{
 							if (aLine.Trim().StartsWith("set ", StringComparison.OrdinalIgnoreCase))
 							{
-								int splitterIndex = aLine.IndexOf('=');
+								int splitterIndex = aLine.TrimStart().IndexOf('=');
 								// "set " is four characters, so the '=' must come after index 3
 								// plus the name length. The trimmed name is then compared exactly,
 								// with case.
-								if (splitterIndex > 3 + var_name.Length && aLine.Substring(4, splitterIndex - 4).Trim() == var_name)
+								if (splitterIndex > 3 + var_name.Length && aLine.TrimStart().Substring(4, splitterIndex - 4).Trim() == var_name)
 								{
 									written = true;
 									aLine = "set " + var_name + "=" + value;

@@ -258,13 +258,13 @@ namespace Configure.Model
                         {
                             while ((line = sr.ReadLine()) != null)
                             {
-                                if (line.StartsWith("set TS_INST="))
+                                if (line.TrimStart().StartsWith("set TS_INST="))
                                 {
                                     // Takes the text after the last '=', so TS_INST must be read
                                     // before a TS_3DPDF_PUBLISH_DIR line that refers to %TS_INST%.
                                     installPath = line.Substring(line.LastIndexOf('=') + 1);
                                 }
-                                if (line.StartsWith("set TS_3DPDF_PUBLISH_DIR="))
+                                if (line.TrimStart().StartsWith("set TS_3DPDF_PUBLISH_DIR="))
                                 {
                                     interimPubDir = Path.Combine(line.Substring(line.LastIndexOf('=') + 1), "templates");
                                     if (interimPubDir.Contains(@"%TS_INST%"))
@@ -461,6 +461,8 @@ namespace Configure.Model
                             }
                         }
                     }
+                    else
+                        File.Delete(tempFile);
                 }
 
                 // Write new .ctc publishing control files.
@@ -491,9 +493,8 @@ namespace Configure.Model
                                         }
                                         string linePath = Path.GetFileName(line);
                                         // interimPubDir is set only when the package had a
-                                        // Templates folder; otherwise this search has no directory
-                                        // to look in.
-                                        var fileArray = Directory.GetFiles(interimPubDir, linePath, SearchOption.AllDirectories);
+                                        // Templates folder; otherwise no file is found.
+                                        var fileArray = String.IsNullOrWhiteSpace(interimPubDir) ? new string[0] : Directory.GetFiles(interimPubDir, linePath, SearchOption.AllDirectories);
                                         // When several files match, the first one returned is
                                         // used.
                                         if (fileArray.Length > 0 && !String.IsNullOrWhiteSpace(fileArray[0]))
@@ -550,6 +551,8 @@ namespace Configure.Model
                             }
                         }
                     }
+                    else
+                        File.Delete(tempFile);
                 }
                 // Copy remaining published files to the configurations directory.
                 if (applyChngFlag)
@@ -595,6 +598,11 @@ namespace Configure.Model
             if (!applyChanges)
                 message = "No files have been extracted. Please contact TorvoVex";
 
+            // The unpacked copy in TEMP is no longer needed.
+            try { Directory.Delete(zipTargetPath, true); }
+            catch
+            {
+            }
             return message;
         }
 

@@ -256,11 +256,8 @@ namespace Configure.Model
             {
                 if (_filter != value)
                 {
-                    if (IsDataValid(value))
-                    {
-                        _filter = value;
-                        OnPropertyChanged("Filter");
-                    }
+                    _filter = value;
+                    OnPropertyChanged("Filter");
                 }
             }
         }

@@ -30,6 +30,7 @@ namespace Configure.Services
 				string aLine;
 				while ((aLine = streamReader.ReadLine()) != null)
 				{
+					aLine = aLine.TrimStart();
 					if (aLine.Trim().StartsWith("set ", StringComparison.OrdinalIgnoreCase))
 					{
 						int splitterIndex = aLine.IndexOf('=');
@@ -48,10 +49,10 @@ namespace Configure.Services
 							return Environment.ExpandEnvironmentVariables(aLine.Substring(splitterIndex).Trim().Trim('"'));
 						}
 					}
-					// A line starting with the name itself. For CheckBox, any "true" after '=', in
-					// any case, gives "True"; otherwise it gives "False", even when the line has
-					// no '='.
-					if (aLine.Trim().StartsWith(variableName, StringComparison.OrdinalIgnoreCase))
+					// A line whose text before '=' is the name itself. For CheckBox, any "true" after
+					// '=', in any case, gives "True"; otherwise it gives "False", even when the line
+					// has no '='.
+					if (aLine.Split('=')[0].Trim().Equals(variableName, StringComparison.OrdinalIgnoreCase))
 					{
 						int splitterIndex = aLine.IndexOf('=');
 						if (type == "CheckBox")
@@ -78,11 +79,15 @@ namespace Configure.Services
 		public static bool WriteVariable(string fileName, string variableName, string value)
 		{
 			bool success = false;
+			// The line for a variable that is not in the file yet: the call line for CALL_ENV_BAT,
+			// NAME=value for a Theorem. property, else a set line.
+			string newLine = variableName == "CALL_ENV_BAT" ? "call \"" + value + "\"" : variableName.StartsWith("Theorem.", StringComparison.OrdinalIgnoreCase) ? variableName + "=" + value : "set " + variableName + "=" + value;
 
 			string [] files;
 			// The 64-bit registry view is read even from a 32-bit process.
 			var regKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 			var subKey = regKey.OpenSubKey(@"SOFTWARE\PelmeRio\CADVerter", false);
+			regKey.Close();
 			if (subKey != null)
 			{
 				var names = subKey.GetValueNames();
@@ -141,8 +146,8 @@ namespace Configure.Services
 							{
 								if (aLine.Trim().StartsWith("set ", StringComparison.OrdinalIgnoreCase))
 								{
-									int splitterIndex = aLine.IndexOf('=');
-									if (splitterIndex > 3 + variableName.Length && aLine.Substring(4, splitterIndex - 4).Trim() == variableName)
+									int splitterIndex = aLine.TrimStart().IndexOf('=');
+									if (splitterIndex > 3 + variableName.Length && aLine.TrimStart().Substring(4, splitterIndex - 4).Trim() == variableName)
 									{
 										written = true;
 										aLine = "set " + variableName + "=" + value;
@@ -151,9 +156,9 @@ namespace Configure.Services
 								else if (aLine.Trim().StartsWith("Theorem.", StringComparison.OrdinalIgnoreCase))
 								{
 									int splitterIndex = aLine.IndexOf('=');
-									// Matches only when '=' directly follows the name, e.g.
-									// "Theorem.X=1" for the name "Theorem.X".
-									if (splitterIndex == variableName.Length && aLine.Substring(0, splitterIndex).Trim() == variableName)
+									// Matches the name before '=', e.g. "Theorem.X=1" or "Theorem.X = 1"
+									// for the name "Theorem.X".
+									if (splitterIndex >= variableName.Length && aLine.Substring(0, splitterIndex).Trim() == variableName)
 									{
 										written = true;
 										aLine = variableName + "=" + value;
@@ -169,10 +174,7 @@ namespace Configure.Services
 							}
 							// An unmatched variable is appended at the end of the file.
 							if (!written)
-								if (variableName == "CALL_ENV_BAT")
-									streamWriter.WriteLine("call \"" + value + "\"");
-								else
-									streamWriter.WriteLine("set " + variableName + "=" + value);
+								streamWriter.WriteLine(newLine);
 						}
 
 						// The original moves to .bak and the temp file takes its place. The .bak
@@ -229,17 +231,19 @@ namespace Configure.Services
 					{
 
 					}
+					// A temp file that did not take the original's place is removed.
+					File.Delete(tempFile);
 				}
 				else
 				{
 					// File doesn't exist, create a new one.
 					try
 					{
-						// A missing file is created holding just the set line.
+						// A missing file is created holding just that variable's line.
 						using (var fileWriter = new FileStream(file, FileMode.Create, FileAccess.Write, FileShare.None))
 						using (var streamWriter = new StreamWriter(fileWriter))
 						{
-							streamWriter.WriteLine("set " + variableName + "=" + value);
+							streamWriter.WriteLine(newLine);
 						}
 						success = true;
 					}

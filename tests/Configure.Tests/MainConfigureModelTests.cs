@@ -166,6 +166,10 @@ namespace Configure.Tests
 				Assert.False(model.IsValid);
 				file.Value = install.Combine("node.lic");
 				Assert.True(model.IsValid);
+				// A dialog filter is not a path to check.
+				file.Filter = "All files|*.*";
+				Assert.Equal("All files|*.*", file.Filter);
+				Assert.True(model.IsValid);
 			}
 		}
 	}

@@ -41,7 +41,8 @@ namespace Configure.Tests
 				var file = folder.Write("ts_env.bat",
 					"call \"C:\\env.bat\"\n" +
 					"set TS_DATA_OLD=old\n" +
-					"SET TS_DATA = C:\\data\n" +
+					"  SET TS_DATA = C:\\data\n" +
+					"Theorem.UnitsX=cm\n" +
 					"Theorem.Units=mm\n" +
 					"Theorem.Flag=TRUE\n");
 
@@ -61,12 +62,14 @@ namespace Configure.Tests
 		{
 			using (var folder = new TempFolder())
 			{
-				var file = folder.Write("ts_env.bat", "set TS_DATA_OLD=old\nset TS_DATA=C:\\data\ncall \"C:\\env.bat\"\nTheorem.UnitsX=cm\nTheorem.Units=cm\n");
+				var file = folder.Write("ts_env.bat", "set TS_DATA_OLD=old\n  set TS_DATA=C:\\data\ncall \"C:\\env.bat\"\nTheorem.UnitsX=cm\nTheorem.Units = cm\n");
 
 				BatchFileService.WriteVariable(file, "TS_DATA", "D:\\data");
 				BatchFileService.WriteVariable(file, "Theorem.Units", "mm");
 				BatchFileService.WriteVariable(file, "CALL_ENV_BAT", "D:\\env.bat");
+				BatchFileService.WriteVariable(file, "Theorem.Scale", "2");
 				BatchFileService.WriteVariable(folder.Combine("new.bat"), "TS_NEW", "1");
+				BatchFileService.WriteVariable(folder.Combine("new.txt"), "Theorem.Units", "mm");
 
 				Assert.Equal(new[]
 				{
@@ -74,9 +77,11 @@ namespace Configure.Tests
 					"set TS_DATA=D:\\data",
 					"call \"D:\\env.bat\"",
 					"Theorem.UnitsX=cm",
-					"Theorem.Units=mm"
+					"Theorem.Units=mm",
+					"Theorem.Scale=2"
 				}, File.ReadAllLines(file));
 				Assert.Equal(new[] { "set TS_NEW=1" }, File.ReadAllLines(folder.Combine("new.bat")));
+				Assert.Equal(new[] { "Theorem.Units=mm" }, File.ReadAllLines(folder.Combine("new.txt")));
 			}
 		}
 

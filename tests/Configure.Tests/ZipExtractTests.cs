@@ -22,7 +22,7 @@ namespace Configure.Tests
 			var exeFolder = Path.GetDirectoryName(typeof(MainConfigureModel).Assembly.Location);
 			_tsEnv = Path.Combine(Directory.GetParent(exeFolder).FullName, "ts_env.bat");
 			_props = Path.Combine(exeFolder, "TheoremProps.txt");
-			File.WriteAllText(_tsEnv, "set TS_INST=" + _temp.Combine("inst") + "\nset TS_3DPDF_PUBLISH_DIR=%TS_INST%/publish\n");
+			File.WriteAllText(_tsEnv, "set TS_INST=" + _temp.Combine("inst") + "\n  set TS_3DPDF_PUBLISH_DIR=%TS_INST%/publish\n");
 			File.WriteAllText(_props, "Theorem.CommonConfigurations=" + _temp.Combine("common") + "\nTheorem.WriteToCommonConfigurations=true\n");
 			Directory.CreateDirectory(_temp.Combine("data/settings"));
 			_model = new MainConfigureModel(_temp.Root);
@@ -134,6 +134,7 @@ namespace Configure.Tests
 		[InlineData(null, null, null, "Unable to extract to temp area.")]
 		[InlineData("notes/readme.txt", "text", null, "No files have been extracted.")]
 		[InlineData("Templates/a.tpl", "template", "ts_env.bat", "Unable to access ts_env.")]
+		[InlineData("Configurations/control.txt", "a.tpl", null, "Unable to locate file: a.tpl.")]
 		[InlineData("Configurations/plain.xml", "<config />", "TheoremProps.txt", "TheoremProps.txt is missing from your install.")]
 		[InlineData("Configure/job.xml", "<step command=\"publish&#x9;C:\\old\\missing.txt\" />", null, "missing.txt is missing from the zip package.")]
 		public void ReportsTheFirstFailure(string entry, string text, string removedFile, string message)
