@@ -167,7 +167,7 @@ namespace Configure.Services
 								else if (variableName == "CALL_ENV_BAT" && !written && aLine.Trim().StartsWith("call", StringComparison.OrdinalIgnoreCase))
 								{
 									written = true;
-									aLine = "call \"" + value + "\"";
+									aLine = newLine;
 								}
 
 								streamWriter.WriteLine(aLine);
