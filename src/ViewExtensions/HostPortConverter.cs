@@ -15,14 +15,14 @@ namespace Configure.ViewExtensions
 		public object Convert(object value, Type targetType, object parameter,
 			System.Globalization.CultureInfo culture)
 		{
-			var val0 = value.ToString();
-			var index = val0.IndexOf('@');
+			var portHost = value.ToString();
+			var index = portHost.IndexOf('@');
 			// Splits at the first '@': "27000@lic01" gives port "27000" and host "lic01". Without
 			// '@', both fields show empty and the cache is left as it is.
 			if (index >= 0)
 			{
-				_port = val0.Substring(0, index);
-				_host = val0.Substring(index + 1);
+				_port = portHost.Substring(0, index);
+				_host = portHost.Substring(index + 1);
 				return ("Port".Equals(parameter)) ? _port : _host;
 			}
 			
