@@ -90,16 +90,16 @@ namespace Configure.Model
 
                         // Options are visited in sorted group/subgroup order, so the PortHost
                         // option must come before the File option for the flag to take effect.
-                        if (option.Type.ToString() == "PortHost" && !String.IsNullOrWhiteSpace(option.Value))
+                        if (option.Type == OptionType.PortHost && !String.IsNullOrWhiteSpace(option.Value))
                             placeholderLic = true;
                         // Skip writing "PortHost" setting if user set a file path instead
-                        else if (option.Type.ToString() == "PortHost")
+                        else if (option.Type == OptionType.PortHost)
                             skipWrite = true;
 
                         // CustomDataExtract options are never written back through Write.
-                        if (option.HasChanged && option.Type.ToString() != "CustomDataExtract" && !skipWrite)
+                        if (option.HasChanged && option.Type != OptionType.CustomDataExtract && !skipWrite)
                         {
-                            if (option.Type.ToString() == "File" & placeholderLic == true && option.VariableName == "THEOREM_LICENSE_FILE")
+                            if (option.Type == OptionType.File & placeholderLic == true && option.VariableName == "THEOREM_LICENSE_FILE")
                             { }
                             else
                             {
