@@ -368,32 +368,32 @@ namespace Configure.Model
                             {
                                 using (var outsr = new StreamWriter(outfs))
                                 {
-                                    string line, searchOut, baseName;
+                                    string line, referencedPath, baseName;
                                     while ((line = sr.ReadLine()) != null)
                                     {
                                         if (line.Contains("command=\"publish") && (line.Contains(@".xml""") || line.Contains(@".txt""")))
                                         {
-                                            int fileIndex;
+                                            int pathLength;
                                             bool xmlFile = false;
                                             // Path start is after "command=\"publish" plus a tab
                                             // written as "&#x9;", a 21-character prefix.
-                                            int fileLength = (line.LastIndexOf("command=\"publish") + ("command=\"publish&#x9;".Length));
+                                            int pathStart = (line.LastIndexOf("command=\"publish") + ("command=\"publish&#x9;".Length));
                                             if (line.Contains(@".xml"""))
                                             {
                                                 // The +4 keeps ".xml"/".txt" in the substring, so
-                                                // searchOut is the full path including the
+                                                // referencedPath is the full path including the
                                                 // extension.
-                                                fileIndex = line.IndexOf(@".xml""") - fileLength + 4;
+                                                pathLength = line.IndexOf(@".xml""") - pathStart + 4;
                                                 xmlFile = true;
                                             }
                                             else
-                                                fileIndex = line.IndexOf(@".txt""") - fileLength + 4;
+                                                pathLength = line.IndexOf(@".txt""") - pathStart + 4;
 
-                                            searchOut = line.Substring(fileLength, fileIndex);
-                                            baseName = Path.GetFileName(searchOut);
+                                            referencedPath = line.Substring(pathStart, pathLength);
+                                            baseName = Path.GetFileName(referencedPath);
                                             // An xml reference to a file that already exists is
                                             // left unchanged.
-                                            if (File.Exists(searchOut) && xmlFile)
+                                            if (File.Exists(referencedPath) && xmlFile)
                                             {
                                                 outsr.WriteLine(line);
                                                 continue;
@@ -407,7 +407,7 @@ namespace Configure.Model
                                                 return message;
                                             }
                                             string combinePath = Path.Combine(interimConfDir, baseName);
-                                            line = line.Replace(searchOut, (combinePath));
+                                            line = line.Replace(referencedPath, (combinePath));
                                             outsr.WriteLine(line);
                                             changeMade = true;
                                         }
