@@ -91,7 +91,7 @@ namespace Configure.Services
 			if (subKey != null)
 			{
 				var names = subKey.GetValueNames();
-				string s;
+				string propsFile;
 				var fileList = new List<string>(subKey.ValueCount + 1);
 				fileList.Add(fileName);
 				if (fileName.Contains("TheoremProps"))
@@ -101,19 +101,19 @@ namespace Configure.Services
 						if (key.Contains("PelmeRio"))
 						{
 							bool exists = false;
-							s = (string)subKey.GetValue(key);
+							propsFile = (string)subKey.GetValue(key);
 							// The registry value is joined directly, e.g. "C:\Prod\" gives
 							// "C:\Prod\bin\TheoremProps.txt".
-							s += @"bin\TheoremProps.txt";
+							propsFile += @"bin\TheoremProps.txt";
 							foreach (string item in fileList)
 							{
 								// Skips a path that contains one already listed, so the same file
 								// is not written twice.
-								if (s.Contains(item))
+								if (propsFile.Contains(item))
 									exists = true;
 							}
 							if (!exists)
-								fileList.Add(s);
+								fileList.Add(propsFile);
 						}
 					}
 				}
@@ -122,9 +122,7 @@ namespace Configure.Services
 			}
 			else
 			{
-				var fileList = new List<string>(1);
-				fileList.Add(fileName);
-				files = fileList.ToArray();
+				files = new[] { fileName };
 			}
 
 			foreach (var file in files)
