@@ -126,8 +126,8 @@ namespace Configure.ViewModel
 		{
 			if (!string.IsNullOrWhiteSpace(option.Value))
 			{
-				var dir = option.Value;
-				var error = _model.ZipExtract(dir);
+				var zipPath = option.Value;
+				var error = _model.ZipExtract(zipPath);
 				if (string.IsNullOrWhiteSpace(error))
 				{
 					_dialogService.ShowInfoMessage("Successfully extracted files.", "RaldaVo Convert Product Configuration");
