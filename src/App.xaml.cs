@@ -115,7 +115,7 @@ namespace Configure
 			var dialogService = new DialogService();
 			try
 			{
-				view.DataContext = new MainConfigureViewModel(new MainConfigureModel(installPath), dialogService); ;
+				view.DataContext = new MainConfigureViewModel(new MainConfigureModel(installPath), dialogService);
 				Current.MainWindow = view;
 				Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
 				Current.MainWindow.Show();
