@@ -178,7 +178,7 @@ namespace Configure.Model
             else
             {
                 // CustomDataExtract reads no value, so its initial value stays null.
-                if (splitData[0] != "CustomDataExtract")
+                if (splitData[0] != OptionEntry.Option.CustomDataExtract)
                     _initialValue = BatchFileService.ReadVariable(_fileName, _variableName, splitData[0]);
 
                 // Set the value that's shown in the text box in case the
